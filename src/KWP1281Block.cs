@@ -19,8 +19,8 @@ namespace USBCCM
 
         public bool HasData
         {
-            // Always true for blocks built here, because the buffer is always 255 bytes long.
-            get { return _Block.Length > 3; }
+            // True when the block's Length (header plus data) counts any data bytes.
+            get { return Length > 3; }
         }
 
         /// <summary>
@@ -29,12 +29,11 @@ namespace USBCCM
         /// <returns>shorted byte-Array with matching data</returns>
         public byte[] GetData()
         {
-            if (_Block.Length > 3)
+            if (Length > 3)
             {
-                // Data runs from index 3 up to the end of the 255-byte buffer, not up to Length or
-                // the append offset.
-                byte[] dat = new byte[_Block.Length - 3];
-                Array.Copy(_Block, 3, dat, 0, _Block.Length - 3);
+                // Data runs from index 3 for the Length - 3 data bytes.
+                byte[] dat = new byte[Length - 3];
+                Array.Copy(_Block, 3, dat, 0, Length - 3);
                 return dat;
             }
 

@@ -1,7 +1,7 @@
 namespace USBCCM
 {
   /// <summary>
-  /// Receive steps follow the block order: length, title, number, data, then end of transmission.
+  /// Receive steps follow the block order: length, number, title, data, then end of transmission.
   /// </summary>
-  public enum KWPState {LENGTH, TITLE, NUMBER, DATA, EOT};
+  public enum KWPState {LENGTH, NUMBER, TITLE, DATA, EOT};
 }
