@@ -13,11 +13,11 @@ if (opened)
 {
     foreach (string group in groups)
     {
-        KWP1281Block answer = connection.SendSingleCommand(new KWP1281Block(0x29, 0, group.fromHEX()));
+        KWP1281Block reading = new KWP1281Block(0x29, 0, group.fromHEX());
+        KWP1281Block answer = connection.SendSingleCommand(reading);
         Console.WriteLine(answer.ToString());
         Console.Write(answer.GetData().toFormattedHex(1));
 
-        KWP1281Block reading = new KWP1281Block(0x29, 0, group.fromHEX());
         reading.Repeat = true;
         connection.AddCommandToQueue(reading);
     }

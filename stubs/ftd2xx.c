@@ -26,10 +26,11 @@ static void push(unsigned char b)
 /* Counts the bits of the level that held since the last break call, 200 ms a bit. */
 static void hold(int next)
 {
-    int n = (int)((now() - since) / 0.2 + 0.5);
+    double t = now();
+    int n = (int)((t - since) / 0.2 + 0.5);
     while (mode == INIT && n-- > 0 && nbits < 32)
         bits[nbits++] = level;
-    since = now();
+    since = t;
     level = next;
 }
 
