@@ -110,8 +110,7 @@ namespace USBCCM
             for (int i = 0; i < hexstr.Length; i += 2)
             {
                 // Any pair that is not two hex digits makes byte.Parse throw.
-                byte val = byte.Parse(hexstr.Substring(i, 2), NumberStyles.HexNumber);
-                ret[i / 2] = val;
+                ret[i / 2] = byte.Parse(hexstr.Substring(i, 2), NumberStyles.HexNumber);
             }
 
             return ret;
@@ -210,10 +209,9 @@ namespace USBCCM
 
             if (0 != (buff.Length % 8))
             {
-                // Length/8 is integer division before the cast, so Ceiling has no effect and this
-                // is the index of the partial row, e.g. 20/8 = 2.
-                buffs[0][(int)(Math.Ceiling((double)(buff.Length / 8)))] = sBuff.PadRight(23);
-                buffs[1][(int)(Math.Ceiling((double)(buff.Length / 8)))] = encoder.GetString(buff, (int)(buff.Length - (buff.Length % 8)), buff.Length % 8);
+                // Length/8 is the index of the partial row, e.g. 20/8 = 2.
+                buffs[0][buff.Length / 8] = sBuff.PadRight(23);
+                buffs[1][buff.Length / 8] = encoder.GetString(buff, buff.Length - (buff.Length % 8), buff.Length % 8);
             }
 
             sBuff = String.Empty;
